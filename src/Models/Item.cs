@@ -1,0 +1,14 @@
+namespace EldeLio.Models
+{
+    /// <summary>
+    /// Generic id, text and description item.
+    /// </summary>
+    public class Item
+    {
+        public string? Id { get; set; }
+
+        public string? Text { get; set; }
+
+        public string? Description { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using System.Net.Http;
+using Newtonsoft.Json;
+using EldeLio.Models;
+using EldeLio.Services;
+
+namespace EldeLio.Views
+{
+    public partial class ShopTransactionsPage : ContentPage
+    {
+        public ShopTransactionsPage()
+        {
+            InitializeComponent();
+
+        }
+    }
+}
