@@ -9,7 +9,7 @@ namespace EldeLio.Helper
 {
     public class AppVersionHelper
     {
-        private readonly string apiBaseUrl = "https://api.eldelio.example/api/";
+        private readonly string apiBaseUrl = AppSettings.ApiBaseUrl + "api/";
 
         /// <summary>
         /// Returns an empty string if the version cannot be read.

@@ -25,7 +25,7 @@ namespace EldeLio.Helper
             try
             {
                 using var client = new HttpClient();
-                client.BaseAddress = new Uri("https://api.eldelio.example/api/ValdelioAPI/");
+                client.BaseAddress = new Uri(AppSettings.ApiBaseUrl + "api/ValdelioAPI/");
 
                 // ✅ API Call for Add or Update
                 var json = JsonConvert.SerializeObject(cartModel);
@@ -94,7 +94,7 @@ namespace EldeLio.Helper
             try
             {
                 using var client = new HttpClient();
-                client.BaseAddress = new Uri("https://api.eldelio.example/api/ValdelioAPI/");
+                client.BaseAddress = new Uri(AppSettings.ApiBaseUrl + "api/ValdelioAPI/");
 
                 var payload = new EldeLio_Cart { CustomerID = customerId };
                 var json = JsonConvert.SerializeObject(payload);
@@ -108,7 +108,7 @@ namespace EldeLio.Helper
                 }
 
                 var responseJson = await response.Content.ReadAsStringAsync();
-                var cartDTOList = JsonConvert.DeserializeObject<List<EldeLio_CartDTO>>(responseJson);
+                var cartDTOList = JsonConvert.DeserializeObject<List<CartItemDTO>>(responseJson);
 
                 if (cartDTOList == null || cartDTOList.Count == 0)
                 {
@@ -210,7 +210,7 @@ namespace EldeLio.Helper
             try
             {
                 using var client = new HttpClient();
-                client.BaseAddress = new Uri("https://api.eldelio.example/api/ValdelioAPI/");
+                client.BaseAddress = new Uri(AppSettings.ApiBaseUrl + "api/ValdelioAPI/");
 
                 var payload = new EldeLio_Cart
                 {

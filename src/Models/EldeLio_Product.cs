@@ -13,7 +13,7 @@ namespace EldeLio.Models
         /// Always yields a URL, ending in the bare folder when ProductImage1 is null or empty.
         /// </summary>
         public string ProductImageUrl =>
-           $"https://api.eldelio.example/Uploads/EldeLio/Product/" + $"{ProductImage1}";
+           EldeLio.Helper.AppSettings.ApiBaseUrl + "Uploads/EldeLio/Product/" + $"{ProductImage1}";
         public string? ProductImage2 { get; set; }
         public string? ProductImage3 { get; set; }
         public long? ShopID { get; set; }

@@ -1,5 +1,6 @@
 using System.Net.Http.Json;
 using System.Text;
+using EldeLio.Helper;
 using EldeLio.Models;
 using Newtonsoft.Json;
 
@@ -11,7 +12,7 @@ namespace EldeLio.Services
     /// </summary>
     public class ShopService
     {
-        private static readonly string _baseUrl = "https://api.eldelio.example/api/";
+        private static string _baseUrl => AppSettings.ApiBaseUrl + "api/";
 
         public async Task<List<EldeLio_Shop>> GetOpenShopsAsync()
         {
@@ -60,7 +61,7 @@ namespace EldeLio.Services
                             // The server sends only a file name; prefixing it here means calling
                             // this twice on the same object would double the prefix.
                             shop.ShopImage =
-                              $"https://api.eldelio.example/Uploads/EldeLio/Shop/" + $"{shop.ShopImage}";
+                              AppSettings.ApiBaseUrl + "Uploads/EldeLio/Shop/" + $"{shop.ShopImage}";
                         }
 
                         openShops.Add(shop);
@@ -112,7 +113,7 @@ namespace EldeLio.Services
                     if (!string.IsNullOrWhiteSpace(shop.ShopImage))
                     {
                         shop.ShopImage =
-                          $"https://api.eldelio.example/Uploads/EldeLio/Shop/" + $"{shop.ShopImage}";
+                          AppSettings.ApiBaseUrl + "Uploads/EldeLio/Shop/" + $"{shop.ShopImage}";
                     }
                 }
 
@@ -212,7 +213,7 @@ namespace EldeLio.Services
                 if (shopDetails != null && !string.IsNullOrWhiteSpace(shopDetails.ShopImage))
                 {
                     shopDetails.ShopImage =
-                      $"https://api.eldelio.example/Uploads/EldeLio/Shop/" + $"{shopDetails.ShopImage}";
+                      AppSettings.ApiBaseUrl + "Uploads/EldeLio/Shop/" + $"{shopDetails.ShopImage}";
                 }
 
                 return shopDetails;

@@ -1,3 +1,4 @@
+using EldeLio.Helper;
 using EldeLio.Models;
 using Newtonsoft.Json;
 using System.Text;
@@ -10,7 +11,7 @@ namespace EldeLio.Services;
 /// </summary>
 public class WalletService
 {
-    private const string BaseUrl = "https://api.eldelio.example/api/ValdelioAPI/";
+    private static string BaseUrl => AppSettings.ApiBaseUrl + "api/ValdelioAPI/";
 
     /// <summary>
     /// Null means a non-success status; a null body also deserializes to null.
@@ -54,7 +55,7 @@ public class WalletService
         var content = new StringContent(json, Encoding.UTF8, "application/json");
 
         var response = await client.PostAsync(
-            "https://api.eldelio.example/api/ValdelioAPI/ManageWalletReferral?actionType=add",
+            AppSettings.ApiBaseUrl + "api/ValdelioAPI/ManageWalletReferral?actionType=add",
             content
         );
 

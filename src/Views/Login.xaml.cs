@@ -1,9 +1,7 @@
 using EldeLio.Helper;
 using EldeLio.Models;
-using EldeLio.Common;
 using Microsoft.Maui.Devices.Sensors;
 using Newtonsoft.Json;
-using CommunityToolkit.Maui.Core.Extensions;
 using System.Net.Http.Json;
 using System.Text;
 
@@ -201,9 +199,9 @@ public partial class Login : ContentPage
     {
         return userType switch
         {
-            "Customer" => "https://backend.example/api/PortalAPI/Add_Update_List_Search_Delete_EldeLio_Customers",
-            "Shop" => "https://backend.example/api/PortalAPI/ManageEldeLioShop",
-            "Staff" => "https://backend.example/api/PortalAPI/Add_Update_List_Search_Delete_EldeLio_Staff",
+            "Customer" => AppSettings.ApiBaseUrl + "api/PortalAPI/Add_Update_List_Search_Delete_EldeLio_Customers",
+            "Shop" => AppSettings.ApiBaseUrl + "api/PortalAPI/ManageEldeLioShop",
+            "Staff" => AppSettings.ApiBaseUrl + "api/PortalAPI/Add_Update_List_Search_Delete_EldeLio_Staff",
             _ => null
         };
     }

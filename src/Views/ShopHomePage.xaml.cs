@@ -4,7 +4,6 @@ using System;
 using System.Linq;
 using Microsoft.Maui.Controls;
 using EldeLio;
-using EldeLio.Constants;
 
 namespace EldeLio.Views
 {

@@ -1,4 +1,3 @@
-using CommunityToolkit.Maui.Alerts;
 using EldeLio.ViewModels;
 using EldeLio.Views;
 using Microsoft.Maui.Platform;
@@ -38,7 +37,7 @@ public partial class ShopOrdersPage : ContentPage
         {
             using var client = new HttpClient();
 
-            var response = await client.PostAsync("https://shopserver.example/api/ShopAPI/GetCustomerOrderWithShopDetails", null);
+            var response = await client.PostAsync(EldeLio.Helper.AppSettings.ApiBaseUrl + "api/ShopAPI/GetCustomerOrderWithShopDetails", null);
 
             var orders = new List<CustomerOrderGroupedViewModel>();
 

@@ -37,7 +37,7 @@ public partial class ShopPage : ContentPage
         {
             using var client = new HttpClient
             {
-                BaseAddress = new Uri("https://valdeliocomputer.example/api/")
+                BaseAddress = new Uri(AppSettings.ApiBaseUrl + "api/")
             };
 
             var orderReq = new EldeLio_Order { CustomerID = customerId };

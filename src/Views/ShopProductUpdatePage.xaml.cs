@@ -27,7 +27,7 @@ public partial class ShopProductUpdatePage : ContentPage
         // Load product image
         imgProduct.Source = string.IsNullOrEmpty(_product.Product.ProductImage1)
             ? "placeholder.png"
-            : $"https://store-backend.example/Uploads/EldeLio/Product/{_product.Product.ProductImage1}";
+            : AppSettings.ApiBaseUrl + $"Uploads/EldeLio/Product/{_product.Product.ProductImage1}";
 
         // Prefill fields
         entryProductName.Text = _product.Product.ProductName;
@@ -175,7 +175,7 @@ public partial class ShopProductUpdatePage : ContentPage
     {
         try
         {
-            const string uploadUrl = "https://store-backend.example/EldeLio/UoloadProductImage";
+            string uploadUrl = AppSettings.ApiBaseUrl + "EldeLio/UoloadProductImage";
 
             using var content = new MultipartFormDataContent();
             using var fileStream = await file.OpenReadAsync();
@@ -233,7 +233,7 @@ public partial class ShopProductUpdatePage : ContentPage
 
             using var client = new HttpClient();
             var content = new StringContent(customJson, System.Text.Encoding.UTF8, "application/json");
-            string url = $"https://store-backend.example/api/ValdelioAPI/ManageEldeLioProductType?actionType=list";
+            string url = AppSettings.ApiBaseUrl + $"api/ValdelioAPI/ManageEldeLioProductType?actionType=list";
 
             var response = await client.PostAsync(url, content);
             if (response.IsSuccessStatusCode)

@@ -10,7 +10,6 @@ using MimeKit;
 using MailKit.Net.Smtp;
 using EldeLio.Helper;
 using Microsoft.Maui.Devices.Sensors;
-using EldeLio.Servicess;
 using EldeLio.Services;
 using System.Net.Http.Json;
 
@@ -19,9 +18,9 @@ namespace EldeLio.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SignUp : ContentPage
     {
-        private const string apiUrlCustomer = "https://api.example/api/AppAPI/Add_Update_List_Search_Delete_EldeLio_Customers?actionType=add";
-        private const string apiUrlShop = "https://api.example/api/AppAPI/Add_Update_List_Search_Delete_EldeLio_Shop?actionType=add";
-        private const string apiUrlStaff = "https://api.example/api/AppAPI/Add_Update_List_Search_Delete_EldeLio_Staff?actionType=add";
+        private static string apiUrlCustomer => AppSettings.ApiBaseUrl + "api/AppAPI/Add_Update_List_Search_Delete_EldeLio_Customers?actionType=add";
+        private static string apiUrlShop => AppSettings.ApiBaseUrl + "api/AppAPI/Add_Update_List_Search_Delete_EldeLio_Shop?actionType=add";
+        private static string apiUrlStaff => AppSettings.ApiBaseUrl + "api/AppAPI/Add_Update_List_Search_Delete_EldeLio_Staff?actionType=add";
 
        
 
@@ -204,7 +203,7 @@ namespace EldeLio.Views
         };
 
                 var client = new HttpClient();
-                client.BaseAddress = new Uri("https://api.example/api/AppAPI/");
+                client.BaseAddress = new Uri(AppSettings.ApiBaseUrl + "api/AppAPI/");
 
                 string currentReferCode = referredByCode;
                 int level = 1;
@@ -265,7 +264,7 @@ namespace EldeLio.Views
             var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
             var client = new HttpClient();
-            var response = await client.PostAsync("https://api.example/api/AppAPI/AddReferralIncome", content);
+            var response = await client.PostAsync(AppSettings.ApiBaseUrl + "api/AppAPI/AddReferralIncome", content);
         }
 
 
@@ -274,7 +273,7 @@ namespace EldeLio.Views
             using (var client = new HttpClient())
             {
                 var content = new StringContent(JsonConvert.SerializeObject(referCode), Encoding.UTF8, "application/json");
-                var res = await client.PostAsync("https://api.example/api/AppAPI/GetCustomerByReferCode", content);
+                var res = await client.PostAsync(AppSettings.ApiBaseUrl + "api/AppAPI/GetCustomerByReferCode", content);
                 if (res.IsSuccessStatusCode)
                 {
                     var json = await res.Content.ReadAsStringAsync();
