@@ -30,6 +30,8 @@ namespace EldeLio.Server
             public List<EldeLio_ProductType> ProductTypes { get; set; } = new();
             public List<EldeLio_AppUpdate> AppUpdates { get; set; } = new();
             public List<FlashMessage> FlashMessages { get; set; } = new();
+            public List<EldeLio_Shop> Shops { get; set; } = new();
+            public List<EldeLio_Product> Products { get; set; } = new();
         }
 
         public Store(string seedJson, string uploads)
@@ -42,6 +44,12 @@ namespace EldeLio.Server
                 update.PID = Next("appupdate");
             foreach (var flash in _seed.FlashMessages)
                 flash.PID = flash.FlashID = Next("flash");
+            foreach (var shop in _seed.Shops)
+                shop.PID = (long)(shop.ShopID = Next("shop"));
+            foreach (var product in _seed.Products)
+                product.PID = (long)(product.ProductID = Next("product"));
+            _shops.AddRange(_seed.Shops);
+            _products.AddRange(_seed.Products);
         }
 
         private long Next(string kind)
@@ -205,14 +213,14 @@ namespace EldeLio.Server
                     }
                 case ("manageeldeliocart", "search"):
                     {
+                        // The app reads these rows as CartItemDTO, whose quantity is a whole number.
                         long customerId = Read<EldeLio_Cart>(body).CustomerID;
-                        var rows = _carts.Where(c => c.CustomerID == customerId).ToList();
-                        foreach (var row in rows)
+                        return Answer(_carts.Where(c => c.CustomerID == customerId).Select(c => new CartItemDTO
                         {
-                            row.Product = _products.FirstOrDefault(p => p.ProductID == row.ProductID);
-                            row.Shop = _shops.FirstOrDefault(s => s.ShopID == row.ShopID);
-                        }
-                        return Answer(rows);
+                            Product = _products.FirstOrDefault(p => p.ProductID == c.ProductID),
+                            Shop = _shops.FirstOrDefault(s => s.ShopID == c.ShopID),
+                            Quantity = (int)c.Quantity
+                        }).ToList());
                     }
                 case ("manageeldeliocart", "deletebyproductid"):
                     {
