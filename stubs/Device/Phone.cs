@@ -205,6 +205,21 @@ namespace EldeLio.Device
         /// </summary>
         private string Step(Action action)
         {
+            // Whatever the app starts while its pages are attached and shown runs on the main thread too.
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(_loop);
+            try
+            {
+                return Steps(action);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+        }
+
+        private string Steps(Action action)
+        {
             _loop.Run(action);
             for (int i = 0; i < 10 && Attach() is var top && top != _top; i++)
             {

@@ -3,6 +3,7 @@
 // on a plain net10.0 target.
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.Diagnostics.Tracing;
 using System.Reflection;
 using System.Text.Json;
 using Microsoft.Maui.Controls.Internals;
@@ -125,33 +126,31 @@ namespace EldeLio.Device
     }
 
     /// <summary>
-    /// Counts the HTTP requests in flight, so the phone waits for the server's answers.
+    /// Counts the HTTP requests in flight, from the start of each until its answer has been read, so
+    /// the phone waits for the server's answers.
     /// </summary>
-    internal sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object?>>
+    internal sealed class HttpWatch : EventListener
     {
         private static int _inFlight;
-        private static IDisposable? _subscription;
+        private static HttpWatch? _watch;
 
         public static int InFlight => _inFlight;
 
-        public static void Start() => _subscription ??= DiagnosticListener.AllListeners.Subscribe(new HttpWatch());
+        public static void Start() => _watch ??= new HttpWatch();
 
-        public void OnNext(DiagnosticListener listener)
+        protected override void OnEventSourceCreated(EventSource source)
         {
-            if (listener.Name == "HttpHandlerDiagnosticListener")
-                listener.Subscribe(this);
+            if (source.Name == "System.Net.Http")
+                EnableEvents(source, EventLevel.Informational);
         }
 
-        public void OnNext(KeyValuePair<string, object?> value)
+        protected override void OnEventWritten(EventWrittenEventArgs e)
         {
-            if (value.Key == "System.Net.Http.HttpRequestOut.Start")
+            if (e.EventName == "RequestStart")
                 Interlocked.Increment(ref _inFlight);
-            else if (value.Key == "System.Net.Http.HttpRequestOut.Stop")
+            else if (e.EventName == "RequestStop")
                 Interlocked.Decrement(ref _inFlight);
         }
-
-        public void OnCompleted() { }
-        public void OnError(Exception error) { }
     }
 
     /// <summary>
