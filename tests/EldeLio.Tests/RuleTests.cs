@@ -50,17 +50,17 @@ namespace EldeLio.Tests
         }
 
         [Fact]
-        public void UpdateCheck_IsTrueOnlyWhenTheServerListsTheAppsOwnVersion()
+        public async Task UpdateCheck_IsTrueOnlyWhenTheServerListsTheAppsOwnVersion()
         {
             using (var h = new Harness())
             {
                 h.Phone.Start();
-                Assert.Equal((true, "1.0.0"), AppVersionHelper.CheckForUpdates().Result);
+                Assert.Equal((true, "1.0.0"), await AppVersionHelper.CheckForUpdates());
             }
             using (var h = new Harness(Harness.Seed(version: "1.0")))
             {
                 h.Phone.Start();
-                Assert.Equal((false, "1.0"), AppVersionHelper.CheckForUpdates().Result);
+                Assert.Equal((false, "1.0"), await AppVersionHelper.CheckForUpdates());
             }
         }
 
@@ -81,19 +81,19 @@ namespace EldeLio.Tests
         }
 
         [Fact]
-        public void Services_AnswerEmptyOrNull_WhenTheServerFails()
+        public async Task Services_AnswerEmptyOrNull_WhenTheServerFails()
         {
             using var h = new Harness();
             AppSettings.ApiBaseUrl = h.Url + "missing/";
 
-            Assert.Empty(new ShopService().GetAllShopsAsync().Result);
-            Assert.Empty(new ShopService().GetOpenShopsAsync().Result);
-            Assert.Null(new ShopService().GetLoggedInShopDetailsAsync("8000000001", "SHOP0001").Result);
-            Assert.Empty(new ProductService().GetProductWithShopAsync(0).Result);
-            Assert.Null(new ProductService().AddProductAsync(new EldeLio_Product { ProductName = "Tomato" }).Result);
-            Assert.Empty(new ProductTypeService().GetProductTypesAsync().Result);
-            Assert.Null(new FlashService().GetActiveFlashMessageAsync().Result);
-            Assert.Null(new WalletService().GetWalletAsync(1).Result);
+            Assert.Empty(await new ShopService().GetAllShopsAsync());
+            Assert.Empty(await new ShopService().GetOpenShopsAsync());
+            Assert.Null(await new ShopService().GetLoggedInShopDetailsAsync("8000000001", "SHOP0001"));
+            Assert.Empty(await new ProductService().GetProductWithShopAsync(0));
+            Assert.Null(await new ProductService().AddProductAsync(new EldeLio_Product { ProductName = "Tomato" }));
+            Assert.Empty(await new ProductTypeService().GetProductTypesAsync());
+            Assert.Null(await new FlashService().GetActiveFlashMessageAsync());
+            Assert.Null(await new WalletService().GetWalletAsync(1));
         }
     }
 }
