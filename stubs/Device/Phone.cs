@@ -112,8 +112,7 @@ namespace EldeLio.Device
         /// </summary>
         public string TypeItem(string list, int n, string text)
         {
-            var items = Items(Find<CollectionView>(list)!);
-            var input = n < 1 || n > items.Count ? null : Elements(items[n - 1], true).OfType<InputView>().FirstOrDefault();
+            var input = Elements(Item(list, n), true).OfType<InputView>().FirstOrDefault();
             return input == null ? Say($"No field in {list} {n}") : Step(() => input.Text = text);
         }
 
@@ -140,10 +139,10 @@ namespace EldeLio.Device
         /// </summary>
         public string TapItem(string list, int n, string text)
         {
-            var items = Items(Find<CollectionView>(list)!);
-            if (n < 1 || n > items.Count)
+            var item = Item(list, n);
+            if (item == null)
                 return Say($"{list} has no item {n}");
-            var targets = Targets(items[n - 1], true).ToList();
+            var targets = Targets(item, true).ToList();
             var target = text == ""
                 ? targets.FirstOrDefault(e => e is not Button)
                 : Choose(targets, text) ?? targets.FirstOrDefault(e => e is not Button && e.GetType().Name.Equals(text, StringComparison.OrdinalIgnoreCase));
@@ -347,6 +346,15 @@ namespace EldeLio.Device
             }).ToList();
             _lists[list] = (list.ItemsSource, source.Count, views);
             return views;
+        }
+
+        /// <summary>
+        /// Item n (from 1) of the named list, or null when it has no such item.
+        /// </summary>
+        private View? Item(string list, int n)
+        {
+            var items = Items(Find<CollectionView>(list)!);
+            return n >= 1 && n <= items.Count ? items[n - 1] : null;
         }
 
         private IEnumerable<Element> Elements(Element? element, bool intoLists)
