@@ -27,7 +27,7 @@ public partial class ShopProductUpdatePage : ContentPage
         // Load product image
         imgProduct.Source = string.IsNullOrEmpty(_product.Product.ProductImage1)
             ? "placeholder.png"
-            : AppSettings.ApiBaseUrl + $"Uploads/EldeLio/Product/{_product.Product.ProductImage1}";
+            : _product.Product.ProductImage1;
 
         // Prefill fields
         entryProductName.Text = _product.Product.ProductName;

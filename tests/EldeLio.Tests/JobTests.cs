@@ -191,10 +191,15 @@ namespace EldeLio.Tests
         {
             using var h = new Harness();
             h.Shop("Fresh Mart", "8000000001", "SHOP0001");
+            string image = h.Upload(new byte[] { 1, 2, 3 });
+            h.Product("Rice", 1, 50, 2, image);
+            string address = h.Url + "Uploads/EldeLio/Product/" + image + "\n";
             h.Phone.Start();
 
             Assert.Contains("lblShopName: Fresh Mart", Last(h.Login("Shop", "8000000001", "SHOP0001")));
-            Assert.Contains("List ShopProductCollectionView: 0 items", Last(h.Run("tab Products")));
+            string products = Last(h.Run("tab Products"));
+            Assert.Contains("List ShopProductCollectionView: 1 items", products);
+            Assert.Contains("Image: " + address, products);
 
             Assert.Contains("ALERT Validation Error: Please fill all required fields.", h.Run("tap ➕ Add New Product", "tap Save Changes"));
             string added = h.Run("answer OK", "pick pickerUnitType kg", "type entryProductName Tomato", "type entryMRP 40", "tap Save Changes");
@@ -202,8 +207,11 @@ namespace EldeLio.Tests
             Assert.Contains("Label: ₹40.00", Last(h.Run("answer OK")));
             Assert.Contains("\"ProductTypeID\":1", h.Post("ManageEldeLioProduct?actionType=listwithshop", new { ShopID = 1 }));
 
-            Assert.Contains("Product updated successfully.", h.Run("tap ShopProductCollectionView 1 ✏️", "type entryMRP 60", "tap Save Changes"));
-            Assert.Contains("Label: ₹60.00", Last(h.Run("answer OK")));
+            Assert.Contains("Image imgProduct: " + address, Last(h.Run("tap ShopProductCollectionView 1 ✏️")));
+            Assert.Contains("Product updated successfully.", h.Run("type entryMRP 60", "tap Save Changes"));
+            string updated = Last(h.Run("answer OK"));
+            Assert.Contains("Label: ₹60.00", updated);
+            Assert.Contains("Image: " + address, updated);
         }
 
         [Fact]
