@@ -31,7 +31,7 @@ namespace EldeLio
             {
                 if (await Shell.Current.DisplayAlert("Exit App", "Do you want to exit?", "Yes", "No"))
                 {
-                    System.Diagnostics.Process.GetCurrentProcess().CloseMainWindow();
+                    Application.Current?.Quit();
                 }
             });
             // Returning true consumes the back press so the app stays open while the prompt is

@@ -22,7 +22,7 @@ public partial class ShopShell : Shell
 
             if (exit)
             {
-                System.Diagnostics.Process.GetCurrentProcess().CloseMainWindow();
+                Application.Current?.Quit();
             }
         });
         // True swallows the back press, so only a Yes answer closes the app.

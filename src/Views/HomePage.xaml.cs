@@ -93,7 +93,7 @@ namespace EldeLio.Views
                 {
                     // Step 1: Download the image
                     string imageUrl = product.Product.ProductImage1;
-                    var httpClient = new HttpClient();
+                    using var httpClient = new HttpClient();
                     var imageBytes = await httpClient.GetByteArrayAsync(imageUrl);
 
                     // The file name uses the current tick count, so each share writes a new file
@@ -252,7 +252,7 @@ namespace EldeLio.Views
                         ProductID = Convert.ToInt32(dto.Product.ProductID),
                         Quantity = 1,
                         Date = DateTime.Now.ToString("dd/MM/yyyy"),
-                        Time = DateTime.Now.ToString("hh:mm:ss")
+                        Time = DateTime.Now.ToString("HH:mm:ss")
 
                     };
                     // The cart store also receives the product and shop objects along with the
@@ -307,9 +307,9 @@ namespace EldeLio.Views
         {
          bool loaded = await CustomerService.Instance.LoadCustomerAsync();
 
-            // A modal is popped before navigating, so this path expects a modal to be on the stack
-            // when it is called.
-            await Navigation.PopModalAsync();
+            // An open modal is closed before navigating; with none open there is nothing to pop.
+            if (Navigation.ModalStack.Count > 0)
+                await Navigation.PopModalAsync();
 
             // The customer ID is handed to the cart page through NavigationData before the Shell
             // route is opened.
@@ -535,7 +535,7 @@ namespace EldeLio.Views
                         // The file name comes from the product name with spaces replaced. Sharing
                         // the same product again overwrites the earlier file. A null name gives
                         // just "_share.jpg".
-                        string fileName = model.Product.ProductName?.Replace(" ", "_") + "_share.jpg";
+                        string fileName = string.Join("_", (model.Product.ProductName?.Replace(" ", "_") + "_share.jpg").Split(Path.GetInvalidFileNameChars()));
                         string localPath = Path.Combine(FileSystem.CacheDirectory, fileName);
 
                         File.WriteAllBytes(localPath, imageBytes);

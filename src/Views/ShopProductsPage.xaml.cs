@@ -72,7 +72,7 @@ public partial class ShopProductsPage : ContentPage
                     byte[] imageBytes = await httpClient.GetByteArrayAsync(model.Product.ProductImage1);
 
                     // Save to local storage
-                    string fileName = model.Product.ProductName?.Replace(" ", "_") + "_share.jpg";
+                    string fileName = string.Join("_", (model.Product.ProductName?.Replace(" ", "_") + "_share.jpg").Split(Path.GetInvalidFileNameChars()));
                     // "Fresh Apple" becomes "Fresh_Apple_share.jpg"; a null name gives
                     // "_share.jpg". Sharing the same product again overwrites the cached file.
                     string filePath = Path.Combine(FileSystem.CacheDirectory, fileName);

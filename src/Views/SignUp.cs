@@ -202,7 +202,7 @@ namespace EldeLio.Views
             { 5, 1m }
         };
 
-                var client = new HttpClient();
+                using var client = new HttpClient();
                 client.BaseAddress = new Uri(AppSettings.ApiBaseUrl + "api/AppAPI/");
 
                 string currentReferCode = referredByCode;
@@ -263,7 +263,7 @@ namespace EldeLio.Views
 
             var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
 
-            var client = new HttpClient();
+            using var client = new HttpClient();
             var response = await client.PostAsync(AppSettings.ApiBaseUrl + "api/AppAPI/AddReferralIncome", content);
         }
 

@@ -91,6 +91,7 @@ namespace EldeLio.Device
                 var app = MauiProgram.CreateMauiApp();
                 var context = new MauiContext(new Services(app.Services, Alert));
                 var application = app.Services.GetRequiredService<IApplication>();
+                ((Application)application).Handler = new Handler(context, Quit);
                 _window = (Window)application.CreateWindow(new ActivationState(context));
                 _window.Handler = new Handler(context);
             });
@@ -173,6 +174,15 @@ namespace EldeLio.Device
                 else if (!root.SendBackButtonPressed())
                     Print("The app closes.");
             });
+        }
+
+        /// <summary>
+        /// The app quits itself, as on a phone: it closes, and the phone takes no more commands.
+        /// </summary>
+        private void Quit()
+        {
+            Print("The app closes.");
+            IsOn = false;
         }
 
         public string Answer(string button)

@@ -154,12 +154,19 @@ namespace EldeLio.Device
     }
 
     /// <summary>
-    /// What the platform's handler would be for the window and its pages: it holds the MAUI context
-    /// and finishes every navigation at once, as there is nothing to animate.
+    /// What the platform's handler would be for the app, its window and its pages: it holds the MAUI
+    /// context, finishes every navigation at once, as there is nothing to animate, and closes the app
+    /// when asked to quit.
     /// </summary>
     internal sealed class Handler : IViewHandler
     {
-        public Handler(IMauiContext context) => MauiContext = context;
+        private readonly Action? _quit;
+
+        public Handler(IMauiContext context, Action? quit = null)
+        {
+            MauiContext = context;
+            _quit = quit;
+        }
 
         public IMauiContext? MauiContext { get; private set; }
         public IElement? VirtualView { get; private set; }
@@ -179,6 +186,8 @@ namespace EldeLio.Device
         {
             if (command == "RequestNavigation" && args is NavigationRequest request)
                 ((IStackNavigation)VirtualView!).NavigationFinished(request.NavigationStack);
+            else if (command == "Terminate")
+                _quit?.Invoke();
         }
     }
 

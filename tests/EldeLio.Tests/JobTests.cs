@@ -16,7 +16,7 @@ namespace EldeLio.Tests
         };
 
         [Fact]
-        public void Start_ShowsLogin_AndAfterALoginARestartOpensTheShellOfTheSavedType()
+        public void Start_ShowsLogin_AfterALoginARestartOpensTheShellOfTheSavedType_AndBackThenYesQuits()
         {
             using var h = new Harness();
             h.Customer("Asha", "9000000001", "CODE0001");
@@ -25,10 +25,12 @@ namespace EldeLio.Tests
             Assert.Contains("== Login", h.Phone.Start());
             h.Login("Customer", "9000000001", "CODE0001");
             Assert.Contains("Tabs: [Home] | Order | Cart | Wallet | Profile | Out", h.Run("restart"));
+            Assert.Contains("The app closes.", h.Run("tap OK", "back", "answer Yes"));
 
             h.NewPhone();
             h.Login("Shop", "8000000001", "SHOP0001");
             Assert.Contains("Tabs: [Home] | Products | Orders | Transactions | Logout", h.Run("restart"));
+            Assert.Contains("The app closes.", h.Run("back", "answer Yes"));
         }
 
         [Fact]
