@@ -130,11 +130,11 @@ namespace EldeLio.Helper
                     var pType = productTypes.FirstOrDefault(pt => pt.ProductTypeID == product.ProductTypeID);
                     product.ProductSaleIn = pType?.ProductSaleIn?.ToLower()?.Trim() ?? "";
 
-                    // Server quantities are not used; every loaded item is reset to one unit.
+                    // Piece items take the server's count of adds; others are reset to one unit.
                     string initialQty = product.ProductSaleIn?.ToLower() switch
                     {
                         "kg" => "1kg",
-                        "pc" or "pcs" => "1",
+                        "pc" or "pcs" => dto.Quantity.ToString(),
                         _ => "1"
                     };
 

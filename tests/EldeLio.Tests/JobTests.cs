@@ -110,7 +110,7 @@ namespace EldeLio.Tests
         }
 
         [Fact]
-        public void Cart_RepricesAQuantity_RemovesAnItem_AndPlacesTheOrder()
+        public void Cart_CountsARepeatedPieceAdd_RepricesAQuantity_RemovesAnItem_AndPlacesTheOrder()
         {
             using var h = new Harness(Seed(shops: TwoShops[..1]));
             h.Product("Tomato", 1, 40, 1);
@@ -119,13 +119,14 @@ namespace EldeLio.Tests
             h.Phone.Start();
             string home = h.Login("Customer", "9000000001", "CODE0001");
 
-            h.Run($"tap ProductCollectionView {ItemOf(home, "Tomato")} 🛒 ख़रीदे", "tap और सामान जोड़े");
-            string cart = h.Run($"tap ProductCollectionView {ItemOf(home, "Soap")} 🛒 ख़रीदे", "tap ऑर्डर करें");
-            Assert.Contains("Total: ₹65.00", Last(cart));
+            string soap = $"tap ProductCollectionView {ItemOf(home, "Soap")} 🛒 ख़रीदे";
+            h.Run($"tap ProductCollectionView {ItemOf(home, "Tomato")} 🛒 ख़रीदे", "tap और सामान जोड़े", soap, "tap और सामान जोड़े");
+            string cart = h.Run(soap, "tap ऑर्डर करें");
+            Assert.Contains("Total: ₹90.00", Last(cart));
 
             cart = h.Run($"type CartCollectionView {ItemOf(cart, "Tomato")} 500gm");
             Assert.Contains("Label: ₹20.00", Last(cart));
-            Assert.Contains("Total: ₹45.00", Last(cart));
+            Assert.Contains("Total: ₹70.00", Last(cart));
 
             cart = h.Run($"tap CartCollectionView {ItemOf(cart, "Soap")} Remove");
             Assert.Contains("List CartCollectionView: 1 items", Last(cart));
