@@ -44,9 +44,9 @@ namespace EldeLio.Helper
                 client.DefaultRequestHeaders.Accept.Add(
                     new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
 
-                var shopModel = new EldeLio_AppUpdate();
+                var appUpdateModel = new EldeLio_AppUpdate();
                 var jsonContent = new StringContent(
-                    JsonConvert.SerializeObject(shopModel),
+                    JsonConvert.SerializeObject(appUpdateModel),
                     Encoding.UTF8,
                     "application/json");
 
@@ -84,14 +84,14 @@ namespace EldeLio.Helper
             try
             {
                 string currentVersion = VersionTracking.CurrentVersion;
-                AppVersionHelper _appVersionHelper = new AppVersionHelper();
-                string latestVersion = await _appVersionHelper.GetLatestVersionFromApiAsync();
+                AppVersionHelper appVersionHelper = new AppVersionHelper();
+                string latestVersion = await appVersionHelper.GetLatestVersionFromApiAsync();
                 // The flag is true only when the current version text exactly equals the server's;
                 // "1.0" and "1.0.0" count as different.
-                bool isUpdateAvailable = !string.IsNullOrEmpty(latestVersion) &&
+                bool isUpToDate = !string.IsNullOrEmpty(latestVersion) &&
                                          currentVersion == latestVersion;
 
-                return (isUpdateAvailable, latestVersion); // Returning as tuple
+                return (isUpToDate, latestVersion); // Returning as tuple
             }
             catch (Exception ex)
             {
