@@ -167,12 +167,12 @@ namespace EldeLio.Views
             try
             {
                 var shopService = new ShopService();
-                var products =  new ProductService();
+                var productService =  new ProductService();
                 // Shops are shown even when the product query returns nothing.
                 ShopCollectionView.ItemsSource = await shopService.GetAllShopsAsync();
 
 
-                var query = await products.GetProductWithShopAsync(0);
+                var query = await productService.GetProductWithShopAsync(0);
         
 
 
@@ -180,7 +180,7 @@ namespace EldeLio.Views
                 if (query?.Count > 0)
                 {
 
-                    var flashingProducts = new List<ProductWithShopDTO>();
+                    var loadedProducts = new List<ProductWithShopDTO>();
 
                     var today = DateTime.Today; // आज की तारीख
 
@@ -193,20 +193,19 @@ namespace EldeLio.Views
                         }
                        
 
-                        // Every item is added, flagged or not. This list is the whole result set,
-                        // not only the flashing items.
-                        flashingProducts.Add(item);
+                        // Every item is added, flagged or not.
+                        loadedProducts.Add(item);
                     }
 
                     // Ordering by a new Guid shuffles the list, so the order differs on each load.
                     // Flashing items are shuffled among themselves and are always placed before
                     // the others.
-                    var randomFlashingProducts = flashingProducts
+                    var randomFlashingProducts = loadedProducts
                         .Where(x => x.IsFlashing)
                         .OrderBy(_ => Guid.NewGuid()) // अलग-अलग स्पॉट
                         .ToList();
 
-                    var randomNonFlashingProducts = flashingProducts
+                    var randomNonFlashingProducts = loadedProducts
                         .Where(x => !x.IsFlashing)
                         .OrderBy(_ => Guid.NewGuid())
                         .ToList();
@@ -430,13 +429,13 @@ namespace EldeLio.Views
         {
             try
             {
-                string customerName = CustomerService.Instance.CustomerCode;
+                string referralCode = CustomerService.Instance.CustomerCode;
                 const string playStoreUrl = "https://app-download.example/Home/GetEldeLio";
 
                 string referText =
                     $"घर बैठे सामान मंगवाएं अब और भी आसान!\n" +
                     $"👉 अभी डाउनलोड करें: {playStoreUrl}\n" +
-                    $"🔐 मेरा रेफरल कोड: {customerName}\n" +
+                    $"🔐 मेरा रेफरल कोड: {referralCode}\n" +
                     $"EldeLio – अब हर ज़रूरत घर तक!";
 
 
@@ -461,14 +460,13 @@ namespace EldeLio.Views
         {
             try
             {
-                // The referral text uses the customer code, despite the variable name.
-                string customerName = CustomerService.Instance.CustomerCode;
+                string referralCode = CustomerService.Instance.CustomerCode;
                 const string playStoreUrl = "https://app-download.example/Home/GetEldeLio";
 
                 string referText = 
                     $"घर बैठे सामान मंगवाएं अब और भी आसान!\n" +
                     $"👉 अभी डाउनलोड करें: {playStoreUrl}\n" +
-                    $"🔐 मेरा रेफरल कोड: {customerName}\n" +
+                    $"🔐 मेरा रेफरल कोड: {referralCode}\n" +
                     $"EldeLio – अब हर ज़रूरत घर तक!";
                     
 
