@@ -17,7 +17,7 @@ public partial class ShopShell : Shell
         // The prompt is queued rather than awaited because this override must return at once.
         MainThread.BeginInvokeOnMainThread(async () =>
         {
-            bool exit = await ((Shell.Current as Page)!).DisplayAlert(
+            bool exit = await Shell.Current.DisplayAlert(
                 "Exit App", "Do you want to exit?", "Yes", "No");
 
             if (exit)

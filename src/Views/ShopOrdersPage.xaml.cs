@@ -21,9 +21,9 @@ public partial class ShopOrdersPage : ContentPage
 
         string shopIdStr = await SecureStorage.GetAsync("shopid");
 
-        if (int.TryParse(shopIdStr, out int _))
+        if (int.TryParse(shopIdStr, out int shopId))
         {
-            await LoadOrdersForShop(Convert.ToInt32(shopIdStr));
+            await LoadOrdersForShop(shopId);
         }
         else
         {

@@ -92,7 +92,6 @@ public partial class ShopProductUpdatePage : ContentPage
         Int64 UnitsID = 0;
         if (selectedItem != null)
         {
-            string UnitsName = selectedItem.ProductType;
             UnitsID = Convert.ToInt32(selectedItem.ProductTypeID);
         }
 
@@ -226,10 +225,10 @@ public partial class ShopProductUpdatePage : ContentPage
     {
         try
         {
-            var gtProductType = new EldeLio_ProductType();
+            var emptyProductType = new EldeLio_ProductType();
             // An empty EldeLio_ProductType is posted as the body; the list action reads its choice
             // from the query string.
-            string customJson = Newtonsoft.Json.JsonConvert.SerializeObject(gtProductType);
+            string customJson = Newtonsoft.Json.JsonConvert.SerializeObject(emptyProductType);
 
             using var client = new HttpClient();
             var content = new StringContent(customJson, System.Text.Encoding.UTF8, "application/json");
@@ -238,9 +237,9 @@ public partial class ShopProductUpdatePage : ContentPage
             var response = await client.PostAsync(url, content);
             if (response.IsSuccessStatusCode)
             {
-                var roleDataJson = await response.Content.ReadAsStringAsync();
+                var productTypesJson = await response.Content.ReadAsStringAsync();
 
-                var productTypesList = Newtonsoft.Json.JsonConvert.DeserializeObject<List<EldeLio_ProductType>>(roleDataJson);
+                var productTypesList = Newtonsoft.Json.JsonConvert.DeserializeObject<List<EldeLio_ProductType>>(productTypesJson);
                 pickerUnitType.ItemsSource = productTypesList;
                 // Items show their ProductSaleIn text, while saving reads ProductTypeID from the
                 // selected item.

@@ -103,10 +103,10 @@ public partial class ShopProductsPage : ContentPage
     {
         try
         {
-            var inputText = await SecureStorage.GetAsync("shopid");
+            var storedShopId = await SecureStorage.GetAsync("shopid");
 
             // Only a non-blank value that parses as an integer is used.
-            if (!string.IsNullOrWhiteSpace(inputText) && int.TryParse(inputText, out int parsedShopId))
+            if (!string.IsNullOrWhiteSpace(storedShopId) && int.TryParse(storedShopId, out int parsedShopId))
             {
                 var productService = new ProductService();
 
@@ -129,15 +129,15 @@ public partial class ShopProductsPage : ContentPage
 
     private async void OnAddNewProductClicked(object sender, EventArgs e)
     {
-        var inputText = await SecureStorage.GetAsync("shopid");
-        if (!string.IsNullOrWhiteSpace(inputText) && int.TryParse(inputText, out int parsedShopId))
+        var storedShopId = await SecureStorage.GetAsync("shopid");
+        if (!string.IsNullOrWhiteSpace(storedShopId) && int.TryParse(storedShopId, out int parsedShopId))
         {
             var newProductDTO = new ProductWithShopDTO
             {
                 Product = new EldeLio_Product
                 {
                     ProductID = 0, // New product, so ID is 0
-                    ShopID = Convert.ToInt32(inputText),
+                    ShopID = parsedShopId,
                     ProductImage1 = null,
                     ProductName = "",
                     ProductMRP = 0
