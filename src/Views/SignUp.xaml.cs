@@ -67,7 +67,7 @@ namespace EldeLio.Views
                 return;
             }
 
-            var shopCode = GenerateCustomerCode(entryName.Text, entryMobile.Text);
+            var userCode = GenerateCustomerCode(entryName.Text, entryMobile.Text);
 
             string apiUrl = "";
             StringContent content = null;
@@ -95,7 +95,7 @@ namespace EldeLio.Views
                     Time = DateTime.Now.ToString("HH:mm:ss"),
                     IsActive = true,
                     CusImage = "",
-                    CustomerCode = shopCode,
+                    CustomerCode = userCode,
                     ReferredByCode = entryReferCode.Text?.Trim(),
                     WalletBalance = 0,
                     TotalReferralIncome = 0,
@@ -118,7 +118,7 @@ namespace EldeLio.Views
                     ClosingTime = "09:00 PM",
                     RegDate = DateTime.Now.ToString("yyyy-MM-dd"),
                     Time = DateTime.Now.ToString("HH:mm:ss"),
-                    ShopCode = shopCode
+                    ShopCode = userCode
                 };
                 content = new StringContent(JsonConvert.SerializeObject(newShop), Encoding.UTF8, "application/json");
                 apiUrl = apiUrlShop;
@@ -158,11 +158,11 @@ namespace EldeLio.Views
                     HttpResponseMessage response = await client.PostAsync(apiUrl, content);
                     if (response.IsSuccessStatusCode)
                     {
-                        var existingCustomers = await response.Content.ReadAsStringAsync();
-                        List<EldeLio_Customer> CusList = JsonConvert.DeserializeObject<List<EldeLio_Customer>>(existingCustomers);
+                        var responseJson = await response.Content.ReadAsStringAsync();
+                        List<EldeLio_Customer> registeredCustomers = JsonConvert.DeserializeObject<List<EldeLio_Customer>>(responseJson);
 
-                        await DistributeReferralBonusAsync(CusList[0].ReferredByCode, Convert.ToInt32(CusList[0].CustomerID));
-                        await Navigation.PushModalAsync(new CustomAlertPage("Success", $"प्रिय" + CusList[0].Name + " घर तक एप्प में आपका स्वागत है। आपका रजिस्ट्रेशन सफलता पूर्वक किया गया। धन्यवाद ", "OK"));
+                        await DistributeReferralBonusAsync(registeredCustomers[0].ReferredByCode, Convert.ToInt32(registeredCustomers[0].CustomerID));
+                        await Navigation.PushModalAsync(new CustomAlertPage("Success", $"प्रिय" + registeredCustomers[0].Name + " घर तक एप्प में आपका स्वागत है। आपका रजिस्ट्रेशन सफलता पूर्वक किया गया। धन्यवाद ", "OK"));
 
                         if (userType == "Customer")
                         {
@@ -252,7 +252,7 @@ namespace EldeLio.Views
 
         private async Task SaveReferralIncomeAsync(long referrerId, long referredId, int level, decimal amount)
         {
-            var json = new EldeLio_ReferralIncome
+            var referralIncome = new EldeLio_ReferralIncome
             {
                 ReferrerCustomerID = referrerId,
                 ReferredCustomerID = referredId,
@@ -261,7 +261,7 @@ namespace EldeLio.Views
                 EntryDate = DateTime.Now
             };
 
-            var content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
+            var content = new StringContent(JsonConvert.SerializeObject(referralIncome), Encoding.UTF8, "application/json");
 
             using var client = new HttpClient();
             var response = await client.PostAsync(AppSettings.ApiBaseUrl + "api/AppAPI/AddReferralIncome", content);
