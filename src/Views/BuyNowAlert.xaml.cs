@@ -29,7 +29,7 @@ namespace EldeLio.Views
         }
 
         // ✅ यह "ऑर्डर करें" बटन है:
-        private async void OnUpdateClicked(object sender, EventArgs e)
+        private async void OnOrderClicked(object sender, EventArgs e)
         {
             // 1. सबसे पहले CustomerID लाओ
             bool loaded = await CustomerService.Instance.LoadCustomerAsync();
